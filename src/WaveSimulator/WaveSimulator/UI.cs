@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -288,7 +289,7 @@ namespace WaveSimulator
         public void GetWaveData()
         {
             WebClient client = new WebClient();
-            string xyz = client.DownloadString("http://services.cormp.org/data.php?format=text&platform=ilm2wave&time=2017-03-23T00%3A00%3A00-04%3A00%2F2017-03-30T23%3A59%3A59-04%3A00&parameter=Wave%20height&standard=false&pretty=true");
+            string xyz = client.DownloadString(ConfigurationManager.AppSettings["CormpDataService"] + "data.php?format=text&platform=ilm2wave&time=2017-03-23T00%3A00%3A00-04%3A00%2F2017-03-30T23%3A59%3A59-04%3A00&parameter=Wave%20height&standard=false&pretty=true");
             xyz = Regex.Replace(xyz, @"\s+", " ");
             string[] str = xyz.Split(' ');
             string retStr = str[str.Length - 2];
