@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Globalization;
 using System.Net;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -209,7 +210,7 @@ namespace WaveSimulator
         /// <summary>
         /// Tiles the Ocean model with randomized corner heights around the average wave height (passed through a sin function)
         /// </summary>
-        /// <param name="waveAvg">Average wave height</param>
+        /// <param name="waveAvg">Average wave height, in tenths</param>
         private MeshGeometry3D OceanTileChoppyFill(int waveAvg)
         {
             MeshGeometry3D model = new MeshGeometry3D();
@@ -227,10 +228,10 @@ namespace WaveSimulator
             {
                 for (int j = 0; j < sampleSize; j++)
                 {
-                    double randomHeightZeroZero = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 10);
-                    double randomHeightOneZero = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 10);
-                    double randomHeightZeroOne = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 10);
-                    double randomHeightOneOne = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 10);
+                    double randomHeightZeroZero = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
+                    double randomHeightOneZero = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
+                    double randomHeightZeroOne = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
+                    double randomHeightOneOne = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
                     positions.Add(new Point3D(i, 0, j));//0
                     positions.Add(new Point3D(i + 1, 0, j));//1
                     positions.Add(new Point3D(i, randomHeightZeroZero, j));//2
@@ -289,12 +290,21 @@ namespace WaveSimulator
         public void GetWaveData()
         {
             WebClient client = new WebClient();
-            string xyz = client.DownloadString(ConfigurationManager.AppSettings["CormpDataService"] + "data.php?format=text&platform=ilm2wave&time=2017-03-23T00%3A00%3A00-04%3A00%2F2017-03-30T23%3A59%3A59-04%3A00&parameter=Wave%20height&standard=false&pretty=true");
+            string xyz;
+            try
+            {
+                xyz = client.DownloadString(ConfigurationManager.AppSettings["CormpDataService"] + "data.php?format=text&platform=ilm2wave&time=2017-03-23T00%3A00%3A00-04%3A00%2F2017-03-30T23%3A59%3A59-04%3A00&parameter=Wave%20height&standard=false&pretty=true");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Could not fetch the wave data: " + ex.Message);
+                return;
+            }
             xyz = Regex.Replace(xyz, @"\s+", " ");
             string[] str = xyz.Split(' ');
             string retStr = str[str.Length - 2];
-            double val = double.Parse(retStr);
-            averageHeight = (int)Math.Round(val);
+            double val = double.Parse(retStr, CultureInfo.InvariantCulture);
+            averageHeight = (int)Math.Round(val * 10);
         }
 
         /// <summary>
