@@ -290,20 +290,20 @@ namespace WaveSimulator
         public void GetWaveData()
         {
             WebClient client = new WebClient();
-            string xyz;
+            string response;
             try
             {
-                xyz = client.DownloadString(ConfigurationManager.AppSettings["CormpDataService"] + "data.php?format=text&platform=ilm2wave&time=2017-03-23T00%3A00%3A00-04%3A00%2F2017-03-30T23%3A59%3A59-04%3A00&parameter=Wave%20height&standard=false&pretty=true");
+                response = client.DownloadString(ConfigurationManager.AppSettings["CormpDataService"] + "data.php?format=text&platform=ilm2wave&time=2017-03-23T00%3A00%3A00-04%3A00%2F2017-03-30T23%3A59%3A59-04%3A00&parameter=Wave%20height&standard=false&pretty=true");
             }
             catch (Exception ex)
             {
                 MessageBox.Show("Could not fetch the wave data: " + ex.Message);
                 return;
             }
-            xyz = Regex.Replace(xyz, @"\s+", " ");
-            string[] str = xyz.Split(' ');
-            string retStr = str[str.Length - 2];
-            double val = double.Parse(retStr, CultureInfo.InvariantCulture);
+            response = Regex.Replace(response, @"\s+", " ");
+            string[] tokens = response.Split(' ');
+            string heightText = tokens[tokens.Length - 2];
+            double val = double.Parse(heightText, CultureInfo.InvariantCulture);
             averageHeight = (int)Math.Round(val * 10);
         }
 
