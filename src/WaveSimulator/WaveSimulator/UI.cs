@@ -8,8 +8,6 @@ using System.Windows.Media;
 using System.Windows.Media.Media3D;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using System.Windows.Ink;
-using System.Windows.Media.Imaging;
 
 
 namespace WaveSimulator
@@ -146,7 +144,6 @@ namespace WaveSimulator
             MeshGeometry3D model = new MeshGeometry3D();
             Vector3DCollection normals = new Vector3DCollection();
             Point3DCollection positions = new Point3DCollection();
-            Int32Collection indices = new Int32Collection();
 
             model.Positions = positions;
             model.Normals = normals;
@@ -216,7 +213,6 @@ namespace WaveSimulator
             MeshGeometry3D model = new MeshGeometry3D();
             Vector3DCollection normals = new Vector3DCollection();
             Point3DCollection positions = new Point3DCollection();
-            Int32Collection indices = new Int32Collection();
 
             model.Positions = positions;
             model.Normals.Add(new Vector3D(0, 0, -1));
@@ -228,10 +224,10 @@ namespace WaveSimulator
             {
                 for (int j = 0; j < sampleSize; j++)
                 {
-                    double randomHeightZeroZero = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
-                    double randomHeightOneZero = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
-                    double randomHeightZeroOne = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
-                    double randomHeightOneOne = System.Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
+                    double randomHeightZeroZero = Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
+                    double randomHeightOneZero = Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
+                    double randomHeightZeroOne = Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
+                    double randomHeightOneOne = Math.Sin(Convert.ToDouble(rand.Next(waveAvg - (waveAvg / 2), waveAvg + (waveAvg / 2))) / 100);
                     positions.Add(new Point3D(i, 0, j));//0
                     positions.Add(new Point3D(i + 1, 0, j));//1
                     positions.Add(new Point3D(i, randomHeightZeroZero, j));//2
