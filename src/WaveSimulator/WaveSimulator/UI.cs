@@ -15,7 +15,7 @@ namespace WaveSimulator
     /// <summary>
     /// Actual class for the UI window
     /// </summary>
-        public partial class UI : Window
+    public partial class UI : Window
     {
         Random rand = new Random();
         public int sampleSize;
@@ -76,8 +76,8 @@ namespace WaveSimulator
 
             mainGeometry.Geometry = OceanTileFill(0);
             SolidColorBrush colorBrush = new SolidColorBrush();
-            colorBrush.Color = System.Windows.Media.Color.FromRgb(141, 152, 173);
-            colorBrush.Color = System.Windows.Media.Colors.Aqua;
+            colorBrush.Color = Color.FromRgb(141, 152, 173);
+            colorBrush.Color = Colors.Aqua;
             colorBrush.Opacity = 1;
             DiffuseMaterial diffuseMaterial = new DiffuseMaterial(colorBrush);
             mainGeometry.Material = diffuseMaterial;
